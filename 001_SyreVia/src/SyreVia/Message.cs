@@ -1,0 +1,11 @@
+namespace SyreVia
+{
+    public class Message
+    {
+        public string language { get; set; }
+        public string message  { get; set; }
+    }
+
+ 
+
+}
