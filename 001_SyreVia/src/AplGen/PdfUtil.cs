@@ -15,14 +15,12 @@ namespace AplGen {
     using PdfSharp.Internal;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Serialization;
-    using PdfSharp.Pdf.Tokenization.Exceptions;
     using iTextSharp.text.pdf;
     using SyreVia;
     using System.Text.RegularExpressions;
     using iText.Kernel.Pdf.Canvas.Parser;
     using iText.Kernel.Pdf.Canvas.Parser.Listener;
     using System.Linq.Expressions;
-    using iText.Kernel.Pdf.Annot;
 
     /// <summary>
     /// COM-visible with a fixed ProgId and Guid so older desktop callers can create it by name;

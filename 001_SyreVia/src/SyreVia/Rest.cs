@@ -302,7 +302,6 @@ namespace SyreVia
                                 sql.AppendFormat("where osm_serie = {0} and osm_num = {1} ", _osmSerie, _osmNum);
                                 dbCmd.CommandText = sql.ToString();
                                 dbCmd.ExecuteNonQuery();
-                                dbCmd.Dispose();
                             } else
                             {
                                 sql.Clear();
@@ -321,7 +320,6 @@ namespace SyreVia
                                 sqlSmm.AppendFormat("where smm_osm_serie = {0} and smm_osm = {1} and smm_num = {2} ", _osmSerie, _osmNum, _smmNum);
                                 dbCmd.CommandText = sqlSmm.ToString();
                                 dbCmd.ExecuteNonQuery();
-                                dbCmd.Dispose();
 
                                 string sLogPath = "C:\\Smart\\logcv-" + _osmSerie.ToString() + _osmNum.ToString() + ".txt";
                                 string sLogContent = File.ReadAllText(sLogPath);
@@ -337,7 +335,6 @@ namespace SyreVia
                                 sql.AppendFormat("where osm_serie = {0} and osm_num = {1} ", _osmSerie, _osmNum);
                                 dbCmd.CommandText = sql.ToString();
                                 dbCmd.ExecuteNonQuery();
-                                dbCmd.Dispose();
                             }
 
                             sqlNwa.Append("update nwa ");

@@ -27,7 +27,7 @@ namespace MonitorEmailEml.Services
             {
                 Database = ini.f_busca_ini("MONITOREMAIL", "Database", ""),
                 Dbms = ini.f_busca_ini("MONITOREMAIL", "Dbms", ""),
-                LogPass = EncryptDecrypt.DecryptSenhaIni(ini.f_busca_ini("MONITOREMAIL", "LogPass", "")),
+                LogPass = new Criptografia_PB().fn_desencripta_senha(ini.f_busca_ini("MONITOREMAIL", "LogPass", "")),
                 Server = ini.f_busca_ini("MONITOREMAIL", "Server", ""),
                 UserId = ini.f_busca_ini("MONITOREMAIL", "UserId", ""),
                 Dsn = ini.f_busca_ini("MONITOREMAIL", "Dsn", "")

@@ -1,0 +1,66 @@
+// Stand-in for iText 7 (iText.Signatures): the signature fields of a PDF are read with PDFsharp and their CMS is checked with BouncyCastle.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Org.BouncyCastle.Asn1.Cms;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Utilities.Encoders;
+using Org.BouncyCastle.X509;
+using iText.Kernel.Pdf;
+
+namespace iText.Signatures
+{
+    public class SignatureUtil
+    {
+        readonly PdfDocument document;
+        public SignatureUtil(PdfDocument document) { this.document = document; }
+
+        IEnumerable<PdfSharp.Pdf.PdfDictionary> SignedFields()
+        {
+            var fields = document.Doc.Internals.Catalog.Elements.GetDictionary("/AcroForm")?.Elements.GetArray("/Fields");
+            for (int i = 0; i < (fields?.Elements.Count ?? 0); i++)
+            {
+                var field = fields.Elements.GetDictionary(i);
+                if (field.Elements.GetName("/FT") == "/Sig" && field.Elements.GetDictionary("/V") != null) yield return field;
+            }
+        }
+
+        public IList<string> GetSignatureNames() => SignedFields().Select(f => f.Elements.GetString("/T")).ToList();
+
+        public PdfPKCS7 ReadSignatureData(string signatureFieldName)
+        {
+            var range = SignedFields().First(f => f.Elements.GetString("/T") == signatureFieldName).Elements.GetDictionary("/V").Elements.GetArray("/ByteRange");
+            return new PdfPKCS7(document.Bytes, Enumerable.Range(0, 4).Select(i => range.Elements.GetInteger(i)).ToArray());
+        }
+    }
+
+    /// <summary>The detached CMS of a signature, over the bytes of its /ByteRange; /Contents is the hex string between the two ranges.</summary>
+    public class PdfPKCS7
+    {
+        readonly SignerInformation signer;
+        readonly X509Certificate certificate;
+
+        internal PdfPKCS7(byte[] file, int[] range)
+        {
+            var signed = new byte[range[1] + range[3]];
+            Array.Copy(file, range[0], signed, 0, range[1]);
+            Array.Copy(file, range[2], signed, range[1], range[3]);
+            var contents = Hex.Decode(Encoding.ASCII.GetString(file, range[0] + range[1] + 1, range[2] - range[0] - range[1] - 2));
+            var cms = new CmsSignedData(new CmsProcessableByteArray(signed), contents);
+            signer = cms.GetSignerInfos().GetSigners().First();
+            certificate = cms.GetCertificates().EnumerateMatches(signer.SignerID).First();
+        }
+
+        public X509Certificate GetSigningCertificate() => certificate;
+
+        public DateTime GetSignDate() =>
+            Time.GetInstance(signer.SignedAttributes[CmsAttributes.SigningTime].AttrValues[0]).ToDateTime().ToLocalTime();
+
+        public bool VerifySignatureIntegrityAndAuthenticity()
+        {
+            try { return signer.Verify(certificate); }
+            catch (CmsException) { return false; }
+        }
+    }
+}

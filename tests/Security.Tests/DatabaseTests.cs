@@ -1,0 +1,88 @@
+using System;
+using System.Data;
+using AplGen;
+using SyreVia;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class DatabaseTests
+    {
+        static readonly ParamConex Odbc = new ParamConex { Dbms = "ODBC", Dsn = "SECURITY", UserId = "security", LogPass = "security" };
+
+        [Fact]
+        public void IniValuesComeFromTheFileThenTheTableThenTheDefault()
+        {
+            TestEnv.Enter(TestEnv.Database + "; comment\n[Web]\nurl = http://x \nempty=\n");
+            TestEnv.Sql("DELETE FROM ini WHERE ini_ing_cod = 'WEB'; INSERT INTO ini VALUES ('WEB', 'URL', 'table'), ('WEB', 'EMPTY', 'from table'), ('WEB', 'OTHER', 'other')");
+            var ini = new Ini();
+            Assert.Equal("http://x", ini.f_busca_ini("WEB", "URL", "d"));
+            Assert.Equal("d", ini.f_busca_ini("WEB", "EMPTY", "d"));
+            Assert.Equal("d", ini.f_busca_ini("NONE", "URL", "d"));
+            foreach (Func<string, string, string> dupla in new Func<string, string, string>[] {
+                (key, def) => ini.f_busca_dupla_ini("WEB", key, def),
+                (key, def) => ini.f_busca_dupla_ini("WEB", key, def, Odbc),
+                (key, def) => ini.f_busca_dupla_ini("WEB", key, "WEB", key, def) })
+            {
+                Assert.Equal("http://x", dupla("URL", "d"));
+                Assert.Equal("from table", dupla("EMPTY", "d"));
+                Assert.Equal("other", dupla("OTHER", "d"));
+                Assert.Equal("d", dupla("MISSING", "d"));
+            }
+        }
+
+        [Fact]
+        public void DataBaseLogsInWithTheEncryptedPasswordWhenLogPassIsEmpty()
+        {
+            string elogpass = new Criptografia_PB.vl_cst_encryptor().of_set("security", "MWA");
+            TestEnv.Enter(TestEnv.Database.Replace("LogPass=security", "LogPass=\nelogpass=" + elogpass));
+            using (var db = new DataBase())
+            using (var cmd = db.Conex.CreateCommand())
+            {
+                cmd.CommandText = "SELECT current_user";
+                Assert.Equal("security", cmd.ExecuteScalar());
+                Assert.Equal(DataBase.DataBaseType.SAP, db.BaseType);
+            }
+            TestEnv.Enter(TestEnv.Database.Replace("LogPass=security", "LogPass=wrong"));
+            Assert.ThrowsAny<Exception>(() => new DataBase());
+        }
+
+        [Fact]
+        public void CountersStartAtOneAndGrowForBothOverloads()
+        {
+            TestEnv.Enter();
+            TestEnv.Sql("DELETE FROM cnt WHERE cnt_tipo IN ('TST', 'TS2')");
+            var ini = new Ini();
+            Assert.Equal(1, ini.f_contador(" tst ", 7));
+            Assert.Equal(2, ini.f_contador("TST", 7));
+            Assert.Equal(1, ini.f_contador("TST", 8));
+            Assert.Equal(1, ini.f_contador("ts2", 7, Odbc));
+            Assert.Equal(2, ini.f_contador("TS2", 7, Odbc));
+            Assert.Equal("A coluna CNT_TIPO só suporta 3 caracteres!", Assert.Throws<Exception>(() => ini.f_contador("LONG", 1)).Message);
+            Assert.Throws<Exception>(() => ini.f_contador("LONG", 1, Odbc));
+        }
+
+        [Fact]
+        public void QueryHelpersFollowTheDatabaseType()
+        {
+            const string query = "SELECT a FROM t WHERE a = @a AND b = @b, c = @c";
+            Assert.Equal("SELECT a FROM t WHERE a = ? AND b = ?, c = ?", DataBase.TratarQuery(DataBase.DataBaseType.SAP, query));
+            Assert.Equal(query, DataBase.TratarQuery(DataBase.DataBaseType.SqlServer, query));
+            var date = new DateTime(2026, 1, 2, 3, 4, 5);
+            Assert.Equal("2026-01-02 03:04:05", DataBase.TratarData(date, DataBase.DataBaseType.SqlServer));
+            Assert.Equal("TO_DATE(2026-01-02 03:04:05, 'yyyy-mm-dd hh24:mi:ss')", DataBase.TratarData(date, DataBase.DataBaseType.Oracle));
+            Assert.Equal("2026-01-02 03:04:05", DataBase.TratarData(date, DataBase.DataBaseType.SAP));
+
+            TestEnv.Enter();
+            using (var db = new DataBase(Odbc))
+            using (var cmd = db.Conex.CreateCommand())
+            {
+                Assert.Equal("2026-01-02 03:04:05", db.CriarParametro(cmd, DbType.DateTime, "d", date).Value);
+                Assert.Equal(5, db.CriarParametro(cmd, DbType.Int32, "i", 5).Value);
+                cmd.CommandText = DataBase.TratarQuery(db.BaseType, "SELECT CAST(@d AS timestamp) + interval '1 day'");
+                cmd.Parameters.Add(db.CriarParametro(cmd, DbType.DateTime, "@d", date));
+                Assert.Equal(date.AddDays(1), cmd.ExecuteScalar());
+            }
+        }
+    }
+}
