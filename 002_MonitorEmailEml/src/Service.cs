@@ -75,7 +75,7 @@ namespace MonitorEmailEml
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "MonitorEmail";
         }
     }
 }

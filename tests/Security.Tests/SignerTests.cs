@@ -40,11 +40,16 @@ namespace Security.Tests
 
         public void Dispose() => undo.ForEach(a => a());
 
+        // Mono's store loses a key when one of its private numbers has a leading zero byte: such keys are drawn again.
         static AsymmetricCipherKeyPair Key()
         {
             var gen = new RsaKeyPairGenerator();
             gen.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            return gen.GenerateKeyPair();
+            AsymmetricCipherKeyPair key;
+            RSAParameters r;
+            do r = DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)(key = gen.GenerateKeyPair()).Private);
+            while (new[] { r.D, r.P, r.Q, r.DP, r.DQ, r.InverseQ }.Any(b => b[0] == 0));
+            return key;
         }
 
         static BcCertificate Issue(string subject, AsymmetricCipherKeyPair key, AsymmetricCipherKeyPair issuerKey, string issuer, int days)
