@@ -8,6 +8,7 @@ using Org.BouncyCastle.Security;
 
 namespace BRySignerCAdESCOMLib
 {
+    // Codes: the component's -10102, -10200 and -10307 for a chain (statusCadeia); -1 for this stand-in's other errors.
     public class BRyException
     {
         readonly int codigo;

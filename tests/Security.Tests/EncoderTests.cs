@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
@@ -37,7 +38,12 @@ namespace Security.Tests
         [Fact]
         public void GetRSAWithSHA1SignsWithTheUsersCertificate()
         {
-            X509Certificate2 cert = Openssl.Certificate(TestEnv.Enter(""), "assinante");
+            string dir = TestEnv.Enter("");
+            X509Certificate2 cert;
+            RSAParameters parameters;
+            // Mono's key store loses a key when one of its private numbers has a leading zero byte: such keys are made again.
+            do parameters = ((RSA)(cert = Openssl.Certificate(dir, "assinante")).PrivateKey).ExportParameters(true);
+            while (new[] { parameters.D, parameters.P, parameters.Q, parameters.DP, parameters.DQ, parameters.InverseQ }.Any(b => b[0] == 0));
             var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Add(cert);
@@ -46,7 +52,7 @@ namespace Security.Tests
             byte[] raw = cert.RawData;
             string container = BitConverter.ToString(SHA256.Create().ComputeHash(raw, 4, 4 + (raw[6] << 8 | raw[7]))).Replace("-", "");
             var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
-            key.ImportParameters(((RSA)cert.PrivateKey).ExportParameters(true));
+            key.ImportParameters(parameters);
             key.PersistKeyInCsp = true;
             try
             {
