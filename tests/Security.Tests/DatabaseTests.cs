@@ -68,9 +68,11 @@ namespace Security.Tests
             const string query = "SELECT a FROM t WHERE a = @a AND b = @b, c = @c";
             Assert.Equal("SELECT a FROM t WHERE a = ? AND b = ?, c = ?", DataBase.TratarQuery(DataBase.DataBaseType.SAP, query));
             Assert.Equal(query, DataBase.TratarQuery(DataBase.DataBaseType.SqlServer, query));
+            Assert.Equal("insert into t (a, b) values (?, ?)", DataBase.TratarQuery(DataBase.DataBaseType.SAP, "insert into t (a, b) values (@a, @b)"));
+            Assert.Equal("select * from t where id = ? and idx = ?", DataBase.TratarQuery(DataBase.DataBaseType.SAP, "select * from t where id = @id and idx = @idx"));
             var date = new DateTime(2026, 1, 2, 3, 4, 5);
             Assert.Equal("2026-01-02 03:04:05", DataBase.TratarData(date, DataBase.DataBaseType.SqlServer));
-            Assert.Equal("TO_DATE(2026-01-02 03:04:05, 'yyyy-mm-dd hh24:mi:ss')", DataBase.TratarData(date, DataBase.DataBaseType.Oracle));
+            Assert.Equal("TO_DATE('2026-01-02 03:04:05', 'yyyy-mm-dd hh24:mi:ss')", DataBase.TratarData(date, DataBase.DataBaseType.Oracle));
             Assert.Equal("2026-01-02 03:04:05", DataBase.TratarData(date, DataBase.DataBaseType.SAP));
 
             TestEnv.Enter();

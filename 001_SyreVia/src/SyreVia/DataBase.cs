@@ -154,26 +154,13 @@ namespace SyreVia
                 while (query.Contains("@"))
                 {
                     var start = query.IndexOf("@");
-                    var end = query.IndexOf(" ", start);
-
-                    string paramToRemove = string.Empty;
-                    if (end < 0)
+                    var end = start + 1;
+                    while (end < query.Length && (char.IsLetterOrDigit(query[end]) || query[end] == '_'))
                     {
-                        paramToRemove = query.Substring(start);
-                    }
-                    else
-                    {
-                        paramToRemove = query.Substring(start, end - start);
+                        end++;
                     }
 
-                    if (paramToRemove.EndsWith(","))
-                    {
-                        paramToRemove = paramToRemove.Remove(paramToRemove.Length - 1);
-                    }
-
-                    // Replace swaps every occurrence, including any "@name" that is a prefix of a
-                    // longer one such as "@idx", whose leftover becomes "?x".
-                    query = query.Replace(paramToRemove, "?");
+                    query = query.Remove(start, end - start).Insert(start, "?");
                 }
             }
             return query;
@@ -187,7 +174,7 @@ namespace SyreVia
             }
             if (pDataBaseType == DataBaseType.Oracle)
             {
-                return "TO_DATE(" + pData.ToString("yyyy-MM-dd HH:mm:ss") + ", \'yyyy-mm-dd hh24:mi:ss\')";
+                return "TO_DATE(\'" + pData.ToString("yyyy-MM-dd HH:mm:ss") + "\', \'yyyy-mm-dd hh24:mi:ss\')";
             }
             else
             {
