@@ -39,6 +39,7 @@ static class ComCaller
     // Arrays are given as comma-separated items, enums by name, the rest as invariant text.
     static object ToType(string value, Type type)
     {
+        type = Nullable.GetUnderlyingType(type) ?? type;
         if (type.IsArray)
         {
             string[] items = value.Length == 0 ? new string[0] : value.Split(',');
