@@ -65,6 +65,7 @@ namespace BRySignerCAdESCOMLib
         readonly int integra;
         readonly string data;
         readonly statusCadeia cadeia;
+        readonly BRyException erro;
         readonly List<StatusAssinatura> contraAssinaturas;
 
         internal StatusAssinatura(SignerInformation signer, List<X509Certificate> certs, List<X509Crl> crls, bool usarDataDeclarada)
@@ -75,6 +76,7 @@ namespace BRySignerCAdESCOMLib
             DateTime? quando = tempo == null ? (DateTime?)null : Time.GetInstance(tempo.AttrValues[0]).ToDateTime();
             data = quando?.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
             cadeia = new statusCadeia(cert, certs, crls, usarDataDeclarada && quando.HasValue ? quando.Value : DateTime.UtcNow);
+            erro = integra == 1 ? cadeia.getErrorObj() : new BRyException(-10001, "Assinatura não íntegra");
             contraAssinaturas = signer.GetCounterSignatures().GetSigners().Select(s => new StatusAssinatura(s, certs, crls, usarDataDeclarada)).ToList();
         }
 
@@ -87,8 +89,9 @@ namespace BRySignerCAdESCOMLib
         public int getStatusContraAssinaturasSize() => contraAssinaturas.Count;
         // The signing-time attribute, in UTC.
         public string getDataAssinatura() => data;
-        public BRyException getError() => cadeia.getErrorObj();
-        public int containsError() => cadeia.containsError();
+        // A signature that does not verify reports that failure before any error of its chain.
+        public BRyException getError() => erro;
+        public int containsError() => erro == null ? 0 : 1;
     }
 
     public class statusCarimbo

@@ -30,8 +30,9 @@ namespace iText.Signatures
 
         public PdfPKCS7 ReadSignatureData(string signatureFieldName)
         {
-            var range = SignedFields().First(f => f.Elements.GetString("/T") == signatureFieldName).Elements.GetDictionary("/V").Elements.GetArray("/ByteRange");
-            return new PdfPKCS7(document.Bytes, Enumerable.Range(0, 4).Select(i => range.Elements.GetInteger(i)).ToArray());
+            var signature = SignedFields().First(f => f.Elements.GetString("/T") == signatureFieldName).Elements.GetDictionary("/V");
+            var range = signature.Elements.GetArray("/ByteRange");
+            return new PdfPKCS7(document.Bytes, Enumerable.Range(0, 4).Select(i => range.Elements.GetInteger(i)).ToArray(), signature.Elements.GetDateTime("/M", DateTime.MinValue));
         }
     }
 
@@ -40,9 +41,12 @@ namespace iText.Signatures
     {
         readonly SignerInformation signer;
         readonly X509Certificate certificate;
+        readonly DateTime declaredDate;
 
-        internal PdfPKCS7(byte[] file, int[] range)
+        // declaredDate: the /M date of the signature dictionary (UTC), for a CMS without a signing time.
+        internal PdfPKCS7(byte[] file, int[] range, DateTime declaredDate)
         {
+            this.declaredDate = declaredDate;
             var signed = new byte[range[1] + range[3]];
             Array.Copy(file, range[0], signed, 0, range[1]);
             Array.Copy(file, range[2], signed, range[1], range[3]);
@@ -54,8 +58,11 @@ namespace iText.Signatures
 
         public X509Certificate GetSigningCertificate() => certificate;
 
-        public DateTime GetSignDate() =>
-            Time.GetInstance(signer.SignedAttributes[CmsAttributes.SigningTime].AttrValues[0]).ToDateTime().ToLocalTime();
+        public DateTime GetSignDate()
+        {
+            var time = signer.SignedAttributes?[CmsAttributes.SigningTime];
+            return (time == null ? declaredDate : Time.GetInstance(time.AttrValues[0]).ToDateTime()).ToLocalTime();
+        }
 
         public bool VerifySignatureIntegrityAndAuthenticity()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -106,8 +107,15 @@ namespace Security.Tests
             Assert.StartsWith("ERRO: ", util.GetMetadata(Path.Combine(dir, "none.pdf"), "Autor"));
         }
 
-        // One page with a signature field whose detached CMS (SHA-256 with RSA, signing time) covers the /ByteRange.
-        string Signed(string name)
+        // Signed attributes without the signing time, as poppler's pdfsig makes them: the date is then the /M of the signature.
+        class NoSigningTime : CmsAttributeTableGenerator
+        {
+            public Org.BouncyCastle.Asn1.Cms.AttributeTable GetAttributes(IDictionary<CmsAttributeTableParameter, object> parameters) =>
+                new DefaultSignedAttributeTableGenerator().GetAttributes(parameters).Remove(Org.BouncyCastle.Asn1.Cms.CmsAttributes.SigningTime);
+        }
+
+        // One page with a signature field whose detached CMS (SHA-256 with RSA, signing time or else the /M date) covers the /ByteRange.
+        string Signed(string name, string declared = null)
         {
             string file = Pdf(name, new[] { "Receita" });
             var doc = PdfSharp.Pdf.IO.PdfReader.Open(file);
@@ -117,6 +125,7 @@ namespace Security.Tests
             sig.Elements["/SubFilter"] = new PdfName("/adbe.pkcs7.detached");
             sig.Elements["/ByteRange"] = new PdfLiteral("[0 0000000000 0000000000 0000000000]");
             sig.Elements["/Contents"] = new PdfLiteral("<" + new string('0', 8192) + ">");
+            if (declared != null) sig.Elements["/M"] = new PdfString(declared);
             doc.Internals.AddObject(sig);
             var field = new PdfDictionary(doc);
             field.Elements["/FT"] = new PdfName("/Sig");
@@ -136,7 +145,8 @@ namespace Security.Tests
             var cert = TestCerts.Make("C=BR, O=ICP-Brasil, CN=" + Signer + ":12345678901");
             var bcCert = DotNetUtilities.FromX509Certificate(cert);
             var gen = new CmsSignedDataGenerator();
-            gen.AddSigner(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, bcCert, CmsSignedGenerator.DigestSha256);
+            if (declared == null) gen.AddSigner(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, bcCert, CmsSignedGenerator.DigestSha256);
+            else gen.AddSigner(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, bcCert, CmsSignedGenerator.DigestSha256, new NoSigningTime(), null);
             gen.AddCertificates(CollectionUtilities.CreateStore(new[] { bcCert }));
             var cms = gen.Generate(new CmsProcessableByteArray(pdf.Take(start).Concat(pdf.Skip(end)).ToArray()), false).GetEncoded();
             Encoding.ASCII.GetBytes(Hex.ToHexString(cms)).CopyTo(pdf, start + 1);
@@ -149,13 +159,17 @@ namespace Security.Tests
         {
             string file = Signed("signed.pdf"), tampered = Path.Combine(dir, "tampered.pdf"), plain = Pdf("plain.pdf", new[] { "um" });
             File.WriteAllBytes(tampered, Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(File.ReadAllBytes(file)).Replace("(ORIGINAL)", "(ALTERADO)")));
+            // No signing time in the CMS: the /M date, from its offset to the machine's time zone.
+            string declared = Signed("declared.pdf", "D:20260102030405-03'00'");
+            var when = new DateTime(2026, 1, 2, 6, 4, 5, DateTimeKind.Utc).ToLocalTime();
             var soluti = new VelvibexAssinadorSoluti();
             Assert.Equal(1, soluti.BuscaQuantidadeAssinaturas(file));
             Assert.Equal(0, soluti.BuscaQuantidadeAssinaturas(plain));
             string dado = "";
-            foreach (var (key, expected) in new[] { ("NOME", Signer), ("DATA", DateTime.Now.ToString("dd/MM/yyyy")), ("UTC", DateTime.Now.ToString("zzz")), ("ESTADOASSINATURA", "assinatura válida") })
+            foreach (var (pdf, key, expected) in new[] { (file, "NOME", Signer), (file, "DATA", DateTime.Now.ToString("dd/MM/yyyy")), (file, "UTC", DateTime.Now.ToString("zzz")),
+                (file, "ESTADOASSINATURA", "assinatura válida"), (declared, "DATA", when.ToString("dd/MM/yyyy")), (declared, "HORA", when.ToString("HH:mm")), (declared, "UTC", when.ToString("zzz")) })
             {
-                Assert.True(soluti.BuscaDadosAssinatura(file, 0, key, ref dado));
+                Assert.True(soluti.BuscaDadosAssinatura(pdf, 0, key, ref dado));
                 Assert.Equal(expected, dado);
             }
             soluti.BuscaDadosAssinatura(file, 0, "HORA", ref dado);

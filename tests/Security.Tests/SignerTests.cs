@@ -135,6 +135,10 @@ namespace Security.Tests
             Assert.StartsWith("Assinatura indeterminada. Esta assinatura contém erros:", result);
             Assert.Contains("raiz confiável", result);
             Assert.Equal(0, Validate("doc.p7s", out _));
+            // Changed content on the untrusted chain: the failed integrity, not the chain, decides.
+            Alter("doc.p7s", "alterado.p7s");
+            Assert.Equal(VelvibexAssinadorBry.INVALIDA, Validate("alterado.p7s", out string msg));
+            Assert.Contains("Assinatura não íntegra", msg);
             string estado = "";
             Assert.False(bry.BuscaDadosAssinatura(dir + "/doc.p7s", 0, VelvibexAssinadorBry.ESTADOASSINATURA, ref estado, VelvibexAssinadorBry.ASSINATURA_BRY));
             Assert.Equal("Estado da assinatura: assinatura indeterminada", estado);
@@ -188,15 +192,20 @@ namespace Security.Tests
             Assert.True(new CmsSignedData(File.ReadAllBytes(dir + "/contra.p7s")).GetSignerInfos().GetSigners().All(s => s.GetCounterSignatures().Count == 1));
 
             // Tampered content: the signature no longer verifies.
-            byte[] bytes = File.ReadAllBytes(dir + "/doc.p7s");
-            bytes[System.Text.Encoding.GetEncoding(28591).GetString(bytes).IndexOf("clinico")] = (byte)'C';
-            File.WriteAllBytes(dir + "/alterado.p7s", bytes);
+            Alter("doc.p7s", "alterado.p7s");
             Assert.Equal(VelvibexAssinadorBry.INVALIDA, Validate("alterado.p7s", out string msg));
             Assert.Contains("Assinatura não íntegra", msg);
             File.WriteAllText(dir + "/lixo.p7s", "não é CMS");
             Assert.Equal(VelvibexAssinadorBry.INVALIDA, Validate("lixo.p7s", out _));
 
             Assert.Equal(Thumbprint(person) + ";" + Thumbprint(root) + ";", bry.GetCadeiaCertificado(Cpf));
+        }
+
+        void Alter(string file, string output)
+        {
+            byte[] bytes = File.ReadAllBytes(dir + "/" + file);
+            bytes[System.Text.Encoding.GetEncoding(28591).GetString(bytes).IndexOf("clinico")] = (byte)'C';
+            File.WriteAllBytes(dir + "/" + output, bytes);
         }
 
         static string Thumbprint(BcCertificate cert) => new X509Certificate2(cert.GetEncoded()).Thumbprint;
