@@ -108,10 +108,10 @@ namespace Security.Tests
         }
 
         // Signed attributes without the signing time, as poppler's pdfsig makes them: the date is then the /M of the signature.
-        class NoSigningTime : CmsAttributeTableGenerator
+        class NoSigningTime : DefaultSignedAttributeTableGenerator
         {
-            public Org.BouncyCastle.Asn1.Cms.AttributeTable GetAttributes(IDictionary<CmsAttributeTableParameter, object> parameters) =>
-                new DefaultSignedAttributeTableGenerator().GetAttributes(parameters).Remove(Org.BouncyCastle.Asn1.Cms.CmsAttributes.SigningTime);
+            public override Org.BouncyCastle.Asn1.Cms.AttributeTable GetAttributes(IDictionary<CmsAttributeTableParameter, object> parameters) =>
+                base.GetAttributes(parameters).Remove(Org.BouncyCastle.Asn1.Cms.CmsAttributes.SigningTime);
         }
 
         // One page with a signature field whose detached CMS (SHA-256 with RSA, signing time or else the /M date) covers the /ByteRange.
@@ -145,8 +145,8 @@ namespace Security.Tests
             var cert = TestCerts.Make("C=BR, O=ICP-Brasil, CN=" + Signer + ":12345678901");
             var bcCert = DotNetUtilities.FromX509Certificate(cert);
             var gen = new CmsSignedDataGenerator();
-            if (declared == null) gen.AddSigner(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, bcCert, CmsSignedGenerator.DigestSha256);
-            else gen.AddSigner(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, bcCert, CmsSignedGenerator.DigestSha256, new NoSigningTime(), null);
+            gen.AddSigner(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, bcCert, CmsSignedGenerator.DigestSha256,
+                declared == null ? new DefaultSignedAttributeTableGenerator() : new NoSigningTime(), null);
             gen.AddCertificates(CollectionUtilities.CreateStore(new[] { bcCert }));
             var cms = gen.Generate(new CmsProcessableByteArray(pdf.Take(start).Concat(pdf.Skip(end)).ToArray()), false).GetEncoded();
             Encoding.ASCII.GetBytes(Hex.ToHexString(cms)).CopyTo(pdf, start + 1);
