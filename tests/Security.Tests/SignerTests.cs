@@ -121,6 +121,9 @@ namespace Security.Tests
             Assert.NotNull(signer.SignedAttributes[Org.BouncyCastle.Asn1.Cms.CmsAttributes.SigningTime]);
             // The company certificate: the one whose subject holds [SMART] CERT_CNPJ.
             Assert.Equal("SUCESSO", Sign("doc.txt", VelvibexAssinadorBry.ASSINATURA_SIMPLES, "", "empresa.p7s", true));
+            // No certificate of that CPF: nothing is signed, not even with another person's certificate.
+            Assert.Equal("Certificado não encontrado para o CPF 99999999999", Sign("doc.txt", VelvibexAssinadorBry.ASSINATURA_SIMPLES, "99999999999", "outro.p7s"));
+            Assert.False(File.Exists(dir + "/outro.p7s"));
             // The input is read before the try, so a missing one throws.
             Assert.Throws<FileNotFoundException>(() => Sign("nada.txt", VelvibexAssinadorBry.ASSINATURA_SIMPLES, Cpf, "nada.p7s"));
         }
@@ -197,8 +200,11 @@ namespace Security.Tests
             Assert.Contains("Assinatura não íntegra", msg);
             File.WriteAllText(dir + "/lixo.p7s", "não é CMS");
             Assert.Equal(VelvibexAssinadorBry.INVALIDA, Validate("lixo.p7s", out _));
+            // The state of one signature does not carry the invalid result of the validation before it.
+            Assert.Equal("assinatura válida", Data("doc.p7s", VelvibexAssinadorBry.ESTADOASSINATURA));
 
             Assert.Equal(Thumbprint(person) + ";" + Thumbprint(root) + ";", bry.GetCadeiaCertificado(Cpf));
+            Assert.Equal("ERRO:Certificado não encontrado para o CPF 99999999999", bry.GetCadeiaCertificado("99999999999"));
         }
 
         void Alter(string file, string output)

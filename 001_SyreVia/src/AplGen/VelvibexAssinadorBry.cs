@@ -225,16 +225,18 @@ namespace AplGen
                 }
                 else
                 {
-                    // If no certificate's CPF equals the given string, the loop ends with
-                    // certificado holding the last certificate in the repository. When the
-                    // repository is empty it stays null. The comparison is exact, so the CPF must
-                    // be formatted the way getCPF returns it.
+                    // If no certificate's CPF equals the given string, certificado ends null and
+                    // nothing is signed. The comparison is exact, so the CPF must be formatted the
+                    // way getCPF returns it.
                     for (int i = 0; i < repositorio.getCertificadosSize(); i++)
                     {
                        certificado = repositorio.getCertificadosAt((int)i);
                        if (certificado.getCPF().ToString().Equals(cpf))
                           break;
+                       certificado = null;
                     }
+                    if (certificado == null)
+                        throw new Exception("Certificado não encontrado para o CPF " + cpf);
                 }
 
                 //inicia assinador
@@ -531,9 +533,8 @@ namespace AplGen
                         break;
                     case ESTADOASSINATURA: // Mensagem da assinatura
                         // The switch below reads the field that gerarRelatorioAssinatura has just
-                        // updated. Since the field is not reset first, the result also carries
-                        // whatever the previous validation on this instance left; a new object
-                        // starts from 1.
+                        // updated, from VALIDA as for a document of this one signature.
+                        statusValidacaoDocumento = VALIDA;
                         gerarRelatorioAssinatura(assinatura);
                         switch (statusValidacaoDocumento)
                         {
@@ -583,9 +584,9 @@ namespace AplGen
         }
 
         /// <summary>
-        /// Instance state shared by every validation on this object. validarDocumentoBry resets it
-        /// to VALIDA, gerarRelatorioAssinatura lowers it per signature, and BuscaDadosAssinaturaBry
-        /// reads it without resetting it.
+        /// Instance state shared by every validation on this object. validarDocumentoBry and
+        /// BuscaDadosAssinaturaBry reset it to VALIDA, and gerarRelatorioAssinatura lowers it per
+        /// signature.
         /// </summary>
         private int statusValidacaoDocumento = 1;
 
@@ -666,8 +667,8 @@ namespace AplGen
         }
 
         /// <summary>
-        /// Bypasses the combining rule in setaStatusValidacao. It can lift an INVALIDA back to
-        /// INDERTEMINADA, including one left by an earlier signature in the same validation.
+        /// Bypasses the combining rule in setaStatusValidacao: the status is set as given, even over
+        /// an INVALIDA.
         /// </summary>
         public void setaStatusValidacaoForce(int status)
         {
@@ -683,6 +684,7 @@ namespace AplGen
                 if (assinatura.containsError() == 1)
                 {
                     int codIntegridade = assinatura.getError().getCodigo();
+                    int statusAnterior = statusValidacaoDocumento;
                     switch (codIntegridade)
                     {
                         // These codes return an empty report at once and leave the status
@@ -740,12 +742,13 @@ namespace AplGen
                             relatorio += "Assinatura indeterminada. Esta assinatura contém erros:\r\n" + assinatura.getError().getDescricao() + "\r\n";
 
                         // This code first passes through the default branch above, which records
-                        // INVALIDA. The forced INDERTEMINADA must come after it to take effect,
-                        // and the early return skips the integrity, chain and counter-signature
-                        // checks.
+                        // INVALIDA. The status from before this signature is put back and lowered
+                        // to INDERTEMINADA, so an earlier INVALIDA stays. The early return skips
+                        // the integrity, chain and counter-signature checks.
                         if (codIntegridade == -10351)
                         {
-                            setaStatusValidacaoForce(INDERTEMINADA);
+                            setaStatusValidacaoForce(statusAnterior);
+                            setaStatusValidacao(INDERTEMINADA);
                             return relatorio;
                         }
                     }
@@ -861,12 +864,14 @@ namespace AplGen
                 //busca certificado
                 for (int i = 0; i < repositorio.getCertificadosSize(); i++)
                 {
-                    // Same fallback as in assinar: with no CPF match, the last certificate in the
-                    // repository is verified.
+                    // As in assinar: with no CPF match there is no certificate to verify.
                     certificado = repositorio.getCertificadosAt((int)i);
                     if (certificado.getCPF().ToString().Equals(cpf))
                         break;
+                    certificado = null;
                 }
+                if (certificado == null)
+                    throw new Exception("Certificado não encontrado para o CPF " + cpf);
 
                 //Faz a verificacao do certificado
                 BRySignerCAdESCOMLib.VerificadorDeCertificado objVerificador = new BRySignerCAdESCOMLib.VerificadorDeCertificado();
