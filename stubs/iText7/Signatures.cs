@@ -28,11 +28,20 @@ namespace iText.Signatures
 
         public IList<string> GetSignatureNames() => SignedFields().Select(f => f.Elements.GetString("/T")).ToList();
 
+        PdfSharp.Pdf.PdfDictionary Signature(string name) => SignedFields().First(f => f.Elements.GetString("/T") == name).Elements.GetDictionary("/V");
+
         public PdfPKCS7 ReadSignatureData(string signatureFieldName)
         {
-            var signature = SignedFields().First(f => f.Elements.GetString("/T") == signatureFieldName).Elements.GetDictionary("/V");
+            var signature = Signature(signatureFieldName);
             var range = signature.Elements.GetArray("/ByteRange");
             return new PdfPKCS7(document.Bytes, Enumerable.Range(0, 4).Select(i => range.Elements.GetInteger(i)).ToArray(), signature.Elements.GetDateTime("/M", DateTime.MinValue));
+        }
+
+        // True when the signature's /ByteRange ends where the file ends: nothing was added after it.
+        public bool SignatureCoversWholeDocument(string name)
+        {
+            var range = Signature(name).Elements.GetArray("/ByteRange");
+            return range.Elements.GetInteger(2) + range.Elements.GetInteger(3) == document.Bytes.Length;
         }
     }
 

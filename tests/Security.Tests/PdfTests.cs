@@ -159,6 +159,9 @@ namespace Security.Tests
         {
             string file = Signed("signed.pdf"), tampered = Path.Combine(dir, "tampered.pdf"), plain = Pdf("plain.pdf", new[] { "um" });
             File.WriteAllBytes(tampered, Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(File.ReadAllBytes(file)).Replace("(ORIGINAL)", "(ALTERADO)")));
+            // Bytes added after the signed range, as an incremental update adds them: no signature covers the file.
+            string appended = Path.Combine(dir, "appended.pdf");
+            File.WriteAllBytes(appended, File.ReadAllBytes(file).Concat(Encoding.ASCII.GetBytes("% added after signing\n")).ToArray());
             // No signing time in the CMS: the /M date, from its offset to the machine's time zone.
             string declared = Signed("declared.pdf", "D:20260102030405-03'00'");
             var when = new DateTime(2026, 1, 2, 6, 4, 5, DateTimeKind.Utc).ToLocalTime();
@@ -167,7 +170,7 @@ namespace Security.Tests
             Assert.Equal(0, soluti.BuscaQuantidadeAssinaturas(plain));
             string dado = "";
             foreach (var (pdf, key, expected) in new[] { (file, "NOME", Signer), (file, "DATA", DateTime.Now.ToString("dd/MM/yyyy")), (file, "UTC", DateTime.Now.ToString("zzz")),
-                (file, "ESTADOASSINATURA", "assinatura válida"), (declared, "DATA", when.ToString("dd/MM/yyyy")), (declared, "HORA", when.ToString("HH:mm")), (declared, "UTC", when.ToString("zzz")) })
+                (file, "ESTADOASSINATURA", "assinatura válida"), (declared, "DATA", when.ToString("dd/MM/yyyy")), (declared, "HORA", when.ToString("HH:mm")), (declared, "UTC", when.ToString("zzz")), (appended, "ESTADOASSINATURA", "assinatura inválida") })
             {
                 Assert.True(soluti.BuscaDadosAssinatura(pdf, 0, key, ref dado));
                 Assert.Equal(expected, dado);
@@ -180,6 +183,7 @@ namespace Security.Tests
             string msg = "";
             Assert.Equal(1, soluti.ValidarDocumento(file, ref msg));
             Assert.Equal(-1, soluti.ValidarDocumento(tampered, ref msg));
+            Assert.Equal(-1, soluti.ValidarDocumento(appended, ref msg));
             Assert.Equal(0, soluti.ValidarDocumento(Path.Combine(dir, "none.pdf"), ref msg));
 
             var bry = new VelvibexAssinadorBry();
@@ -204,6 +208,8 @@ namespace Security.Tests
             Assert.InRange(words.Max(w => w.BoundingBox.Right), 400, 530);
             Assert.InRange(words.Max(w => w.BoundingBox.Top), 94, 100);
 
+            // The destination cannot be written: the footer is not stamped, and that is told.
+            Assert.False(util.AddRodapeAssinaturaSbis(file, Path.Combine(dir, "none", "footer.pdf"), 30, 40, 500, 60, VelvibexAssinadorBry.ASSINATURA_SOLUTI));
             Assert.True(util.AddRodapeAssinaturaSbis(file, rotated, 30, 40, 500, 60, VelvibexAssinadorBry.ASSINATURA_SOLUTI, "S"));
             var page = Pages(rotated)[0];
             Assert.Contains("por " + Signer + ", às ", page.Text);

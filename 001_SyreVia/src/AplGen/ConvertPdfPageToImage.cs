@@ -16,13 +16,12 @@ namespace AplGen
         {
             String retorno = pdfPath.Replace(".pdf", "-") + pageNum.ToString() + ".png";
 
+            PdfDocument pdf = new PdfDocument();
             try
             {
-                PdfDocument pdf = new PdfDocument();
                 pdf.LoadFromFile(pdfPath);
-                Image bmp = pdf.SaveAsImage(pageNum, PdfImageType.Bitmap, 500, 500);
-
-                bmp.Save(retorno);
+                using (Image bmp = pdf.SaveAsImage(pageNum, PdfImageType.Bitmap, 500, 500))
+                    bmp.Save(retorno);
 
                 pdf.Close();
 
@@ -30,6 +29,7 @@ namespace AplGen
             }
             catch (Exception ex)
             {
+                pdf.Close();
                 throw;
             }
 
@@ -88,8 +88,8 @@ namespace AplGen
                     {
                         throw new ArgumentOutOfRangeException("pageNumber");
                     }
-                    Image img = rasterizer.GetPage(300, iPage);
-                    img.Save(pageFilePath, ImageFormat.Jpeg);
+                    using (Image img = rasterizer.GetPage(300, iPage))
+                        img.Save(pageFilePath, ImageFormat.Jpeg);
                 }
                 iPage++;
             }

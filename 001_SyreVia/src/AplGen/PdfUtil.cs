@@ -80,6 +80,9 @@ namespace AplGen {
 
             } catch (Exception e) {
                 return "-3: " + e.Message;
+            } finally {
+                pdfReader?.Close();
+                pdfWriter.Close();
             }
             return "";
         }
@@ -98,7 +101,7 @@ namespace AplGen {
                 }
 
                 var infoDictionary = ((PdfSharp.Pdf.PdfDictionary)document.Info).Elements;
-                infoDictionary.Add(new KeyValuePair<string, PdfSharp.Pdf.PdfItem>(key, new PdfSharp.Pdf.PdfString(data)));
+                infoDictionary[key] = new PdfSharp.Pdf.PdfString(data);
 
                 document.Save(pdfFileName);
 
@@ -144,14 +147,14 @@ namespace AplGen {
         }
 
         /// <summary>
-        /// Returns true when the stamp step ends without throwing, whatever AddTextToPdf reports.
+        /// Returns false when AddTextToPdf reports that the footer could not be stamped.
         /// Position and width passed in are replaced when the source carries POSICAO_ASSINATURA
         /// metadata; otherwise the caller's values are used.
         /// </summary>
         public bool AddRodapeAssinaturaSbis(string arquivoPdf, string arquivoPdfDestino, int posicaoX, int posicaoY, int largura, int altura, int motorAssinatura, string Partograma = "N") {
+            iText.Kernel.Pdf.PdfReader pdfReader = null;
+            iText.Kernel.Pdf.PdfWriter pdfWriter = null;
             try {
-                iText.Kernel.Pdf.PdfReader pdfReader;
-                iText.Kernel.Pdf.PdfWriter pdfWriter;
                 iText.Kernel.Pdf.PdfDocument pdfDoc;
 
                 pdfReader = new iText.Kernel.Pdf.PdfReader(arquivoPdf);
@@ -174,7 +177,8 @@ namespace AplGen {
                 // Width spans the page between the two margins, e.g. 595 - 28 - 28 = 539.
                 largura = largura - marg_direita - posicaoX;
             } catch (Exception e) {
-
+                pdfReader?.Close();
+                pdfWriter?.Close();
             }
 
             try {
@@ -225,7 +229,8 @@ namespace AplGen {
                 // page 1 only at a fixed 50, 30.
                 if (Partograma == "N")
                 {
-                    AddTextToPdf(arquivoPdf, arquivoPdfDestino, textoRodapeResumo, posicaoX, posicaoY, largura, altura);
+                    if (!AddTextToPdf(arquivoPdf, arquivoPdfDestino, textoRodapeResumo, posicaoX, posicaoY, largura, altura))
+                        return false;
                 }
                 else
                 {
@@ -254,7 +259,8 @@ namespace AplGen {
                 pdfReader.SetUnethicalReading(true);
                 iText.Kernel.Pdf.WriterProperties writerProperties = new iText.Kernel.Pdf.WriterProperties();
                 pdfWriter = new iText.Kernel.Pdf.PdfWriter(pdfDestino, writerProperties);
-                pdfDoc = new iText.Kernel.Pdf.PdfDocument(pdfReader, pdfWriter);
+                // Only read here: the writer belongs to the document of AddTextCarimboPdf alone.
+                pdfDoc = new iText.Kernel.Pdf.PdfDocument(pdfReader);
 
                 try {
                     var textoRodape = "Documento assinado digitalmente de acordo " +
@@ -384,11 +390,11 @@ namespace AplGen {
           int largura,
           int altura) {
             //funcao que apenas inserir um texto simples no pdf, ACRESCENTA COISAS, não apaga nada
+            iText.Kernel.Pdf.PdfReader pdfReader = null;
+            iText.Kernel.Pdf.PdfWriter pdfWriter = null;
             try {
-                iText.Kernel.Pdf.PdfReader pdfReader;
                 pdfReader = new iText.Kernel.Pdf.PdfReader(arquivoPdf);
                 pdfReader.SetUnethicalReading(true);
-                iText.Kernel.Pdf.PdfWriter pdfWriter;
                 pdfWriter = new iText.Kernel.Pdf.PdfWriter(arquivoPdfDestino);
                 iText.Kernel.Pdf.PdfDocument pdfDoc;
                 pdfDoc = new iText.Kernel.Pdf.PdfDocument(pdfReader, pdfWriter);
@@ -425,6 +431,10 @@ namespace AplGen {
             catch (Exception) {
                 return false;
             }
+            finally {
+                pdfReader?.Close();
+                pdfWriter?.Close();
+            }
             return true;
         }
 
@@ -452,10 +462,8 @@ namespace AplGen {
                 if (alImgNames.Count > 0) {
                     foreach (Object img_fo in alImgNames) {
 
-                        // IndexOf finds the first equal entry, so a repeated path shares index
-                        // with its first copy and is added to the previous document rather than a
-                        // new one.
-                        if (!unificarImagens && alImgNames.IndexOf(img_fo) > 0) {
+                        // Every image after the first gets a new document, a repeated path too.
+                        if (!unificarImagens && listaArquivos.Length > 0) {
                             arquivoTemporario = caminhoSaidaPDF + Guid.NewGuid().ToString() + ".pdf";
                             doc = new iText.Layout.Document(new iText.Kernel.Pdf.PdfDocument(new iText.Kernel.Pdf.PdfWriter(arquivoTemporario)));
                         }
@@ -559,6 +567,7 @@ namespace AplGen {
 
             iText.Kernel.Pdf.PdfDocument pdfDoc = new iText.Kernel.Pdf.PdfDocument(pdfRead);
             string currentPageText = iText.Kernel.Pdf.Canvas.Parser.PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(1), its);
+            pdfDoc.Close();
 
             string[] linhas = currentPageText.Split('\n');
 

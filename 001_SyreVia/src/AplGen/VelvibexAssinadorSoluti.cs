@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using iText.Kernel.Pdf;
 using Org.BouncyCastle.Crypto;
@@ -27,10 +28,10 @@ namespace AplGen
         /// <returns></returns>
         public int BuscaQuantidadeAssinaturas(string caminhoDoArquivo)
         {
-            // The document opened here is not closed.
             PdfDocument document = new PdfDocument(new PdfReader(caminhoDoArquivo));
             SignatureUtil sigutil = new SignatureUtil(document);
             IList<string> listaDeNomeDeAssinaturas = sigutil.GetSignatureNames();
+            document.Close();
             return listaDeNomeDeAssinaturas.Count;
         }
 
@@ -44,7 +45,7 @@ namespace AplGen
         /// <returns></returns>
         public bool BuscaDadosAssinatura(string caminhoDoArquivo, int posicaoCertificado, string chave, ref string dado)
         {
-            PdfDocument document = new PdfDocument(new PdfReader(caminhoDoArquivo));
+            using PdfDocument document = new PdfDocument(new PdfReader(caminhoDoArquivo));
             SignatureUtil sigutil = new SignatureUtil(document);
             IList<string> listaDeNomeDeAssinaturas = sigutil.GetSignatureNames();
             // An index outside the signature count throws.
@@ -58,11 +59,11 @@ namespace AplGen
                 case ASSINADOR:
                     string nomeAssinador = certificado.SubjectDN.ToString();
                     int inicio = nomeAssinador.IndexOf("CN=");
-                    int fim = nomeAssinador.IndexOf(":");
-                    // Only a CN after the start of the subject is cut out; a name from index 0
-                    // keeps the whole subject. The cut ends at the first colon, so the subject
-                    // must contain one after "CN=".
-                    if (inicio > 0)
+                    int fim = nomeAssinador.IndexOf(":", inicio + 1);
+                    // The CN is cut out up to the first colon after it, or to the end of the
+                    // subject when it has none; a subject without a CN is kept whole.
+                    if (fim < 0) fim = nomeAssinador.Length;
+                    if (inicio >= 0)
                     {
                         nomeAssinador = nomeAssinador.Substring(inicio + 3, fim - inicio - 3);
                     }
@@ -84,8 +85,8 @@ namespace AplGen
                     break;
                 case ESTADOASSINATURA:
                     // This checks the signed bytes against the signature, not the certificate
-                    // chain.
-                    dado = pkcs7.VerifySignatureIntegrityAndAuthenticity() ? "assinatura válida" : "assinatura inválida";
+                    // chain, and that a signature covers the whole file.
+                    dado = pkcs7.VerifySignatureIntegrityAndAuthenticity() && listaDeNomeDeAssinaturas.Any(sigutil.SignatureCoversWholeDocument) ? "assinatura válida" : "assinatura inválida";
                     break;
             }
 
@@ -106,10 +107,11 @@ namespace AplGen
         {
             try
             {
-                PdfDocument document = new PdfDocument(new PdfReader(caminhoDoArquivo));
+                using PdfDocument document = new PdfDocument(new PdfReader(caminhoDoArquivo));
                 SignatureUtil sigutil = new SignatureUtil(document);
                 IList<string> listaDeNomeDeAssinaturas = sigutil.GetSignatureNames();
                 // Stops at the first failing signature; a file with no signatures returns 1.
+                // Content added after the last signature, which none covers, also fails.
                 foreach (string nomeAssinatura in listaDeNomeDeAssinaturas)
                 {
                     PdfPKCS7 pkcs7 = sigutil.ReadSignatureData(nomeAssinatura);
@@ -118,6 +120,10 @@ namespace AplGen
                     {
                         return -1;
                     }
+                }
+                if (listaDeNomeDeAssinaturas.Count > 0 && !listaDeNomeDeAssinaturas.Any(sigutil.SignatureCoversWholeDocument))
+                {
+                    return -1;
                 }
                 document.Close();
                 return 1;
