@@ -85,6 +85,7 @@ namespace Security.Tests
                 Assert.Equal("answer:", rest.ConsumeWithHeader(http.Url, "", "GET", "text/plain", "X-Um: 1")); // the error's body
             }
             Assert.StartsWith("-1", rest.ConsumeWithHeader(Nobody, "", "GET", "text/plain", "X-Um: 1"));
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
         }
 
         [Fact]
@@ -101,6 +102,7 @@ namespace Security.Tests
             }
             string[] refused = rest.requisicao(Nobody, "GET", "", "text/plain", "", null, null);
             Assert.Equal(new[] { "error", "500" }, new[] { refused[0], refused[2] });
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
         }
 
         [Fact]
@@ -190,19 +192,24 @@ namespace Security.Tests
         public void PostXmlMarksTheOrderAndKeepsTheAnswer()
         {
             string dir = TestEnv.Enter(TestEnv.Database);
-            Directory.CreateDirectory(Path.Combine(dir, "C:\\smart")); // C:\Smart on Windows, purged of old logcv files
             string log = Path.Combine(dir, "C:\\Smart\\logcv-98017.txt");
             Func<string, object> column = sql => TestEnv.Sql(sql + " where osm_serie = 9801 and smm_osm_serie = 9801 and nwa_id = 9801");
             TestEnv.Sql("insert into osm values (9801, 7, null); insert into smm values (9801, 7, 1, null); insert into nwa values (9801, null)");
             try
             {
                 var rest = new Rest();
+                object lost = null;
+                UnhandledExceptionEventHandler seen = (s, e) => lost = e.ExceptionObject;
+                AppDomain.CurrentDomain.UnhandledException += seen;
                 using (var http = new Http())
                 {
                     Assert.True(rest.PostXml(9801, 7, 0, 1, 9801, http.Url, "<guia/>"));
+                    AppDomain.CurrentDomain.UnhandledException -= seen;
+                    Assert.Null(lost); // no C:\smart yet: the purge of old logs, on its own thread, does not fail the host
                     Assert.Equal(new[] { "POST", "application/xml", "<guia/>" }, new[] { http.Method, http.Headers["Content-Type"], http.Body });
                     Assert.Equal("S\n", File.ReadAllText(log));
                     Assert.Equal("S|OK answer:<guia/>", column("select osm_click_ind_integracao || '|' || nwa_xml from osm, smm, nwa"));
+                    Directory.CreateDirectory(Path.Combine(dir, "C:\\smart")); // C:\Smart on Windows, purged of old logcv files
                     http.Status = 500;
                     Assert.False(rest.PostXml(9801, 7, 0, 1, 9801, http.Url, "<guia/>"));
                     Assert.Equal(4, http.Hits); // three tries
@@ -215,6 +222,12 @@ namespace Security.Tests
                     for (int i = 0; i < 100 && column("select nwa_xml from osm, smm, nwa") is DBNull; i++) Thread.Sleep(100);
                     Assert.Equal("S|F|OK answer:<video/>", column("select smm_ind_click || '|' || osm_click_ind_integracao || '|' || nwa_xml from osm, smm, nwa"));
                     Assert.Equal("F\nS\n", File.ReadAllText(log));
+                    // Two videos in a row: each background post marks its own video.
+                    TestEnv.Sql("update smm set smm_ind_click = null; insert into smm values (9801, 7, 2, null)");
+                    Assert.True(rest.PostXml(9801, 7, 1, 2, 9801, http.Url, "<video1/>"));
+                    Assert.True(rest.PostXml(9801, 7, 2, 2, 9801, http.Url, "<video2/>"));
+                    for (int i = 0; i < 100 && !"S,S".Equals(TestEnv.Sql("select string_agg(smm_ind_click, ',' order by smm_num) from smm where smm_osm_serie = 9801")); i++) Thread.Sleep(100);
+                    Assert.Equal("S,S", TestEnv.Sql("select string_agg(smm_ind_click, ',' order by smm_num) from smm where smm_osm_serie = 9801"));
                 }
             }
             finally

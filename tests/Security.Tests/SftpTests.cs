@@ -41,6 +41,7 @@ namespace Security.Tests
                 Upload(dir, "c.txt", "c");
                 Assert.Equal("<b/>", File.ReadAllText(Path.Combine(remote, "b.XML")));
                 var sftp = new SFTP();
+                File.WriteAllText(Path.Combine(local, "a.xml"), "<an older and longer file/>");
                 Assert.Equal("", sftp.DownloadFile(local, session, "operador"));
                 Assert.Equal(new[] { "a.xml", "b.XML" }, Names(local));
                 Assert.Equal("<a/>", File.ReadAllText(Path.Combine(local, "a.xml")));
@@ -48,6 +49,9 @@ namespace Security.Tests
                 Assert.Equal(2, Events());
                 Assert.Equal(" Não há resultados para serem importados do servidor da Quest (" + remote + ")", sftp.DownloadFile(local, session, "operador"));
                 Assert.Equal(" O diretorio não existe (" + dir + "/x)  falha no SyreVia ", sftp.DownloadFile(dir + "/x", session, "operador"));
+                // The server's key was kept at the first connection: another one is refused.
+                File.WriteAllText(Path.Combine(dir, "C:/Smart/known_hosts"), "127.0.0.1 ssh-rsa AAAAB3NzaC1yc2EAAAADAQABAAAAgQ\n");
+                Assert.StartsWith("Um erro ocorreu no SyreVia - SFTP/downloadFile - Renci.SshNet.Common.SshConnectionException", sftp.DownloadFile(local, session, "operador"));
             }
             finally
             {

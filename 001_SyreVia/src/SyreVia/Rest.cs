@@ -53,6 +53,7 @@ namespace SyreVia
                 catch (IOException)
                 {
                     errorCount++;
+                    Thread.Sleep(100);
                 }
                 catch (Exception)
                 {
@@ -105,7 +106,7 @@ namespace SyreVia
         public string ConsumeWithHeader(string url, string data, string method, string contentType, string header)
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
             httpRequest.Method = method;
             httpRequest.ContentType = contentType;
@@ -167,12 +168,12 @@ namespace SyreVia
             {
                 string[] arrCaminhosArquivos = arquivos.Split(new char[] { '|' });
    
-                HttpClient client = new HttpClient();
-                var request = new HttpRequestMessage(HttpMethod.Post, url);
+                using HttpClient client = new HttpClient();
+                using var request = new HttpRequestMessage(HttpMethod.Post, url);
                 request.Headers.Add("Accept", "application/json");
                 request.Headers.Add("Authorization", "Bearer " + token);
 
-                var content = new MultipartFormDataContent();
+                using var content = new MultipartFormDataContent();
                 content.Add(new StringContent(guia, Encoding.UTF8, "application/json"), "consultaCadastroDto");
                 foreach (var sCaminhoArquivo in arrCaminhosArquivos)
                 {
@@ -190,7 +191,7 @@ namespace SyreVia
             }
             catch (Exception e)
             {
-                return e.Message;
+                return "-1" + e.Message;
             }
         }
 
@@ -208,12 +209,12 @@ namespace SyreVia
             {
                 string[] arrCaminhosArquivos = arquivos.Split(new char[] { '|' });
    
-                HttpClient client = new HttpClient();
-                var request = new HttpRequestMessage(HttpMethod.Post, url);
+                using HttpClient client = new HttpClient();
+                using var request = new HttpRequestMessage(HttpMethod.Post, url);
                 request.Headers.Add("Accept", "application/json");
                 request.Headers.Add("Authorization", "Bearer " + token);
 
-                var content = new MultipartFormDataContent();
+                using var content = new MultipartFormDataContent();
                 content.Add(new StringContent(guia, Encoding.UTF8, "application/json"), "guia");
                 foreach (var sCaminhoArquivo in arrCaminhosArquivos)
                 {
@@ -231,7 +232,7 @@ namespace SyreVia
             }
             catch (Exception e)
             {
-                return e.Message;
+                return "-1" + e.Message;
             }
         }
 
@@ -359,17 +360,24 @@ namespace SyreVia
 
         private void _LimparLogClickvita()
         {
-            var arquivos = System.IO.Directory.GetFiles(@"C:\smart",
-                                                   "logcv-*.txt");
-
-            foreach (string file in arquivos)
+            try
             {
-                TimeSpan dateDiff = DateTime.Now - System.IO.File.GetLastAccessTime(file);
+                var arquivos = System.IO.Directory.GetFiles(@"C:\smart",
+                                                       "logcv-*.txt");
 
-                if (dateDiff.TotalMinutes >= 30)
+                foreach (string file in arquivos)
                 {
-                    System.IO.File.Delete(file);
+                    TimeSpan dateDiff = DateTime.Now - System.IO.File.GetLastAccessTime(file);
+
+                    if (dateDiff.TotalMinutes >= 30)
+                    {
+                        System.IO.File.Delete(file);
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                // Runs on its own thread: a missing folder or a locked log is left for the next call.
             }
         }
 
@@ -402,7 +410,8 @@ namespace SyreVia
             }
             else
             {
-                Thread t = new Thread(_PostXml);
+                // The thread works on a copy, so the next call's values do not replace this one's.
+                Thread t = new Thread(((Rest)MemberwiseClone())._PostXml);
                 t.Start();
                 return true;
             }
@@ -471,7 +480,7 @@ namespace SyreVia
             try
             {
                 System.Net.ServicePointManager.Expect100Continue = true;
-                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
 

@@ -26,6 +26,24 @@ namespace SyreVia
             return valor.Replace("%", "%%");
         }
 
+        private const string HOSTS_CONHECIDOS = "C:/Smart/known_hosts";
+
+        // The server's key seen at the first connection is kept in HOSTS_CONHECIDOS; a different key
+        // is refused afterwards, so the login is not sent to another server.
+        private static void _VerificarChaveServidor(SftpClient sftp, string servidor)
+        {
+            sftp.HostKeyReceived += (sender, e) =>
+            {
+                string chave = servidor + " " + e.HostKeyName + " " + Convert.ToBase64String(e.HostKey);
+                string conhecida = File.Exists(HOSTS_CONHECIDOS) ? File.ReadAllLines(HOSTS_CONHECIDOS).FirstOrDefault(l => l.StartsWith(servidor + " ")) : null;
+                if (conhecida == null)
+                {
+                    File.AppendAllLines(HOSTS_CONHECIDOS, new[] { chave });
+                }
+                e.CanTrust = conhecida == null || conhecida == chave;
+            };
+        }
+
         public string DownloadFile(string p_sDir, string p_sessao, string p_login)
         {
             string sRetorno = "";
@@ -50,6 +68,7 @@ namespace SyreVia
             {
                 try
                 {
+                    _VerificarChaveServidor(sftp, sServer);
                     sftp.Connect();
 
                     IEnumerable<Renci.SshNet.Sftp.SftpFile> files = sftp.ListDirectory(sPortaRESERVADA).Where(f => !f.IsDirectory && Path.GetExtension(f.Name.ToUpper()) == "." + sPGPXML);
@@ -62,7 +81,7 @@ namespace SyreVia
                             sDownloadLocal = Path.Combine(p_sDir, file.Name);
                             sDownloadRemote = sPortaRESERVADA + "/" + file.Name;
 
-                            using (Stream fs = File.OpenWrite(sDownloadLocal))
+                            using (Stream fs = File.Create(sDownloadLocal))
                             {
                                 sftp.DownloadFile(sDownloadRemote, fs);
 
@@ -108,9 +127,19 @@ namespace SyreVia
 
                                         File.WriteAllLines(caminho_tmp, value3);
 
-                                        Process myProcess = new Process();
-                                        myProcess.StartInfo.FileName = caminho_tmp;
-                                        myProcess.Start();
+                                        // gpg reads the local file once it is closed; the remote one is
+                                        // deleted only after the decryption has ended well.
+                                        fs.Close();
+                                        using (Process myProcess = new Process())
+                                        {
+                                            myProcess.StartInfo.FileName = caminho_tmp;
+                                            myProcess.Start();
+                                            myProcess.WaitForExit();
+                                            if (myProcess.ExitCode != 0)
+                                            {
+                                                return "Erro ao descriptografar o arquivo " + sDownloadLocal + " (código " + myProcess.ExitCode + ")";
+                                            }
+                                        }
                                         sftp.DeleteFile(sDownloadRemote);
                                     }
                                     else
@@ -156,6 +185,7 @@ namespace SyreVia
             {
                 try
                 {
+                    _VerificarChaveServidor(sftp, sServer);
                     sftp.Connect();
 
                     using (FileStream fs = File.OpenRead(filePath))
