@@ -52,6 +52,7 @@ namespace Security.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => detecte.GetTextEncoding(new byte[2], 0, 3));
             Assert.Throws<ArgumentOutOfRangeException>(() => detecte.IsUtf8(new byte[2], 1, 2));
             Assert.Throws<ArgumentOutOfRangeException>(() => detecte.GetUtf8MultibyteRank(new byte[8], 0, 5));
+            Assert.Equal("TwBsAOEArCA=", detecte.EncodingUnicode("Olá€")); // UTF-16, little endian
         }
 
         [Fact]

@@ -1,5 +1,9 @@
 using System;
 using System.Data;
+using System.Data.Odbc;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using AplGen;
 using SyreVia;
 using Xunit;
@@ -60,6 +64,19 @@ namespace Security.Tests
             Assert.Equal(2, ini.f_contador("TS2", 7, Odbc));
             Assert.Equal("A coluna CNT_TIPO só suporta 3 caracteres!", Assert.Throws<Exception>(() => ini.f_contador("LONG", 1)).Message);
             Assert.Throws<Exception>(() => ini.f_contador("LONG", 1, Odbc));
+            // Callers that ask for the same new counter at once each get a number of their own: a lock on the table
+            // holds their inserts until all four have found no row.
+            TestEnv.Sql("DELETE FROM cnt WHERE cnt_tipo = 'TS3'");
+            using (var conn = new OdbcConnection("Dsn=SECURITY;uid=security;pwd=security"))
+            {
+                conn.Open();
+                var lockTable = conn.BeginTransaction();
+                new OdbcCommand("LOCK TABLE cnt IN SHARE MODE", conn, lockTable).ExecuteNonQuery();
+                var calls = Enumerable.Range(0, 4).Select(_ => Task.Factory.StartNew(() => new Ini().f_contador("TS3", 1), TaskCreationOptions.LongRunning)).ToArray();
+                for (int i = 0; i < 100 && Convert.ToInt64(TestEnv.Sql("SELECT count(*) FROM pg_stat_activity WHERE wait_event_type = 'Lock'")) < 4; i++) Thread.Sleep(100);
+                lockTable.Rollback();
+                Assert.Equal(new long[] { 1, 2, 3, 4 }, calls.Select(c => c.Result).OrderBy(n => n));
+            }
         }
 
         [Fact]
@@ -81,6 +98,9 @@ namespace Security.Tests
             {
                 Assert.Equal("2026-01-02 03:04:05", db.CriarParametro(cmd, DbType.DateTime, "d", date).Value);
                 Assert.Equal(5, db.CriarParametro(cmd, DbType.Int32, "i", 5).Value);
+                db.BaseType = DataBase.DataBaseType.Oracle;
+                Assert.Equal(date, db.CriarParametro(cmd, DbType.DateTime, "d", date).Value);
+                db.BaseType = DataBase.DataBaseType.SAP;
                 cmd.CommandText = DataBase.TratarQuery(db.BaseType, "SELECT CAST(@d AS timestamp) + interval '1 day'");
                 cmd.Parameters.Add(db.CriarParametro(cmd, DbType.DateTime, "@d", date));
                 Assert.Equal(date.AddDays(1), cmd.ExecuteScalar());

@@ -148,7 +148,7 @@ namespace AplGen
                 throw new ArgumentNullException("bytes");
             }
 
-            length = length ?? bytes.Length;
+            length = length ?? bytes.Length - offset;
 
             if (offset < 0 || offset > bytes.Length)
             {
@@ -243,7 +243,7 @@ namespace AplGen
                 }
             }
 
-            if (IsUtf8(bytes))
+            if (IsUtf8(bytes, offset, length))
             {
                 return Encoding.UTF8;
             }
@@ -262,7 +262,7 @@ namespace AplGen
 
         public string EncodingUnicode(string strAnsi)
         {
-            byte[] bytes = System.Text.Encoding.GetEncoding(1252).GetBytes(strAnsi);
+            byte[] bytes = System.Text.Encoding.Unicode.GetBytes(strAnsi);
 
             var base64 = Convert.ToBase64String(bytes);
 

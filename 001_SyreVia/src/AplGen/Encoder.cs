@@ -77,6 +77,7 @@ namespace AplGen
                     }
                 }
             }
+            objStore.Close();
             return objX509Cert2;
         }
     }

@@ -189,8 +189,9 @@ namespace SyreVia
             param.DbType = pDbType;
             param.ParameterName = pName;
             // DateTime values are passed as text formatted for the current BaseType, so value must
-            // be a DateTime here or the cast throws.
-            if (pDbType == DbType.DateTime)
+            // be a DateTime here or the cast throws. Oracle's text would be a TO_DATE expression,
+            // so there the DateTime itself is the value.
+            if (pDbType == DbType.DateTime && BaseType != DataBaseType.Oracle)
             {
                 value = TratarData((DateTime)value, BaseType);
             }

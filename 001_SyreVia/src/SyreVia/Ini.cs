@@ -276,11 +276,10 @@ namespace SyreVia
                             throw ex;
                         }
 
-                        if (sqlResult != null && Convert.ToInt32(sqlResult) > 0)
+                        if (sqlResult != null && Convert.ToInt32(sqlResult) >= 0)
                         {
                             v_cnt_cont = Convert.ToInt32(sqlResult);
-                            // The value is always greater than 0 here, so the == 0 branch is never
-                            // taken.
+                            // A row that holds 0 goes on from 1.
                             if (v_cnt_cont == 0) v_cont = 1; else v_cont = v_cnt_cont + 1;
                             // The UPDATE only matches if cnt_num still holds the value just read.
                             // If another caller incremented it first, no row is affected and the
@@ -305,8 +304,9 @@ namespace SyreVia
                         }
                         else
                         {
-                            // Reached when there is no row, or when cnt_num is 0 or less. The
-                            // INSERT creates the row with 1.
+                            // Reached when there is no row, or when cnt_num is below 0. The
+                            // INSERT creates the row with 1. When another caller created it
+                            // first, the INSERT fails once and the loop reads the row again.
                             v_cnt_cont = 1;
                             v_cont = v_cnt_cont;
                             cmd.CommandText = " INSERT INTO cnt ( cnt_tipo, cnt_serie, cnt_num ) " +
@@ -321,7 +321,8 @@ namespace SyreVia
                             }
                             catch (DbException ex)
                             {
-                                throw ex;
+                                if (i > 1)
+                                    throw ex;
                             }
                         }
                     }
@@ -373,7 +374,7 @@ namespace SyreVia
                             throw ex;
                         }
 
-                        if (sqlResult != null && Convert.ToInt32(sqlResult) > 0)
+                        if (sqlResult != null && Convert.ToInt32(sqlResult) >= 0)
                         {
                             v_cnt_cont = Convert.ToInt32(sqlResult);
                             if (v_cnt_cont == 0) v_cont = 1; else v_cont = v_cnt_cont + 1;
@@ -411,7 +412,8 @@ namespace SyreVia
                             }
                             catch (DbException ex)
                             {
-                                throw ex;
+                                if (i > 1)
+                                    throw ex;
                             }
                         }
                     }
