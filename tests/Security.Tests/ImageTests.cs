@@ -41,6 +41,7 @@ namespace Security.Tests
                     Assert.Equal(new Size(size, size), bitmap.Size);
                 Assert.Equal("S16 QR " + size, Decode(file));
             }
+            Assert.Throws<ArgumentOutOfRangeException>(() => barCode.GerarQRCode("S16 QR 120", 120));
             string bar = Path.Combine(dir, "bar.bmp");
             Assert.True(barCode.GerarCodBarra(bar, "7891234567895"));
             Assert.Equal("7891234567895", Decode(bar));

@@ -26,7 +26,9 @@ namespace AplGen
             }
 
             // Combo items were added in CaptureDevice order, so the selected index maps to the
-            // same device.
+            // same device. A device started by an earlier click is stopped first.
+            if (FinalFrame.IsRunning)
+                FinalFrame.Stop();
             FinalFrame = new VideoCaptureDevice(CaptureDevice[cmbDispositivo.SelectedIndex].MonikerString);
             FinalFrame.NewFrame += FinalFrame_NewFrame;
             FinalFrame.Start();
@@ -37,8 +39,15 @@ namespace AplGen
         private void FinalFrame_NewFrame(object sender, NewFrameEventArgs eventArgs)
         {
             // AForge reuses the frame bitmap after the handler returns, so a copy is kept for the
-            // picture box and for the timer's decoder.
-            picQrCode.Image = (Bitmap)eventArgs.Frame.Clone();
+            // picture box and for the timer's decoder. It is set on the UI thread, which paints and
+            // decodes, and the copy it replaces is disposed there.
+            Bitmap quadro = (Bitmap)eventArgs.Frame.Clone();
+            picQrCode.BeginInvoke((Action)(() =>
+            {
+                Image anterior = picQrCode.Image;
+                picQrCode.Image = quadro;
+                anterior?.Dispose();
+            }));
         }
 
         private void QrCodeReader_Load(object sender, EventArgs e)

@@ -27,9 +27,8 @@ namespace SyreVia
         /// <returns></returns>
         public string GerarQRCode(string dados, int tamanho)
         {
-            // Only the sizes 100 through 500 in steps of 50 set the DPI and crop values. Any other
-            // size keeps the values left over from the previous call on this instance, or zeros on
-            // a first call.
+            // Only the sizes 100 through 500 in steps of 50 have DPI and crop values; any other
+            // size is refused.
             tamImpressao = tamanho;
             switch (tamImpressao)
             {
@@ -79,6 +78,8 @@ namespace SyreVia
                     corteX = 198;
                     corteY = 428;
                     break;
+                default:
+                    throw new ArgumentOutOfRangeException("tamanho", "O tamanho do QRCode deve ser de 100 a 500, em passos de 50.");
             }
             BarcodeSettings settings = new BarcodeSettings();
             settings.Data = dados;
@@ -97,11 +98,13 @@ namespace SyreVia
             bmpPrincipal = new Bitmap(barcode);
             corte = new Rectangle(corteX, corteY, tamImpressao, tamImpressao);
             imagemCortada = cortarImgem(bmpPrincipal, corte);
-            // The file name has one-second resolution and uses a 12-hour "hh". Two calls within
-            // the same second, or at the same time AM and PM, overwrite the same file. C:\Temp
-            // must already exist.
-            string atual = "C:\\Temp\\QRCode_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".bmp";
+            // The file name has millisecond resolution on a 24-hour clock. C:\Temp must already
+            // exist.
+            string atual = "C:\\Temp\\QRCode_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".bmp";
             imagemCortada.Save(atual);
+            imagemCortada.Dispose();
+            bmpPrincipal.Dispose();
+            barcode.Dispose();
             return atual;
         }
         /// <summary>
@@ -138,6 +141,9 @@ namespace SyreVia
                 corte = new Rectangle(corteX, corteY, bmpPrincipal.Width - corteX, bmpPrincipal.Height - corteY);
                 imagemCortada = cortarImgem(bmpPrincipal, corte);
                 imagemCortada.Save(a_img_file, System.Drawing.Imaging.ImageFormat.Bmp);
+                imagemCortada.Dispose();
+                bmpPrincipal.Dispose();
+                barcode.Dispose();
             }
             catch (Exception)
             {
@@ -157,11 +163,10 @@ namespace SyreVia
         //Método usado na geração do QRCode e Código de barra
         private Bitmap cortarImgem(Bitmap imagem, Rectangle corte)
         {
-            // The result has the crop's size. The Graphics object and the source bitmap are not
-            // disposed here.
+            // The result has the crop's size. The source bitmap is not disposed here.
             Bitmap imagemCortada = new Bitmap(corte.Width, corte.Height);
-            Graphics gImagemCortada = Graphics.FromImage(imagemCortada);
-            gImagemCortada.DrawImage(imagem, 0, 0, corte, GraphicsUnit.Pixel);
+            using (Graphics gImagemCortada = Graphics.FromImage(imagemCortada))
+                gImagemCortada.DrawImage(imagem, 0, 0, corte, GraphicsUnit.Pixel);
             return imagemCortada;
         }
         /// <summary>
@@ -170,9 +175,9 @@ namespace SyreVia
         /// <returns> retorna o conteúdo lido do QRCode</returns>
         public string LerQrCode()
         {
-            QrCodeReader qrCodeReader = new QrCodeReader();
             // A modal dialog; the result is read from Globals.QrCode after the dialog closes.
-            qrCodeReader.ShowDialog();
+            using (QrCodeReader qrCodeReader = new QrCodeReader())
+                qrCodeReader.ShowDialog();
             return Globals.QrCode;
         }
     }

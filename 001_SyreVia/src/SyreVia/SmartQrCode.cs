@@ -97,8 +97,9 @@ namespace SyreVia
                 barcodeWriter.Options = encodingOptions;
                 barcodeWriter.Format = BarcodeFormat.QR_CODE;
 
-                Bitmap finalImage = new Bitmap(barcodeWriter.Write(texto));
-                finalImage.Save(caminho_qrcode_temp, ImageFormat.Bmp);
+                using (Bitmap codigo = barcodeWriter.Write(texto))
+                using (Bitmap finalImage = new Bitmap(codigo))
+                    finalImage.Save(caminho_qrcode_temp, ImageFormat.Bmp);
 
                 string secretCodeImage = GerarBmpSecretCode(tamanhoQuarado, secretCode);
 
@@ -137,6 +138,10 @@ namespace SyreVia
 
             // Salvar a imagem concatenada
             bitmap.Save(arquivoQrcodeBmpFinal, ImageFormat.Bmp);
+            img1.Dispose();
+            img2.Dispose();
+            graphics.Dispose();
+            bitmap.Dispose();
 
             return true;
         }
@@ -211,12 +216,16 @@ namespace SyreVia
                     }
 
 
+                    fonte.Dispose();
+                    brush.Dispose();
                     fonte = new Font("Arial", 10, FontStyle.Bold);
                     brush = new SolidBrush(Color.Black);
 
                     // The leading newline puts the number below the label even though both are
                     // drawn from the same origin.
                     graphics.DrawString("\n" + numeroFormatado1, fonte, brush, x, y);
+                    fonte.Dispose();
+                    brush.Dispose();
                 }
 
                 bitmap.Save(caminho_qrcode_temp_sc, ImageFormat.Bmp);
