@@ -142,6 +142,7 @@ namespace Security.Tests
             Enter("SMTP_HOST=127.0.0.1\n");
             Queue(1, "one@test.local", "hidden@test.local", 11, "first file", 12, "second file");
             Queue(2, "two@test.local", "");
+            TestEnv.Sql("INSERT INTO eml_anx VALUES (2, 99)"); // a link whose image row is missing: nothing to attach
             new EmailServices().VerificarPendenciasEnvio();
 
             Assert.Equal("1E,2E|11S,22S", Statuses());
@@ -163,6 +164,11 @@ namespace Security.Tests
             Assert.Equal("1P|", Statuses());
 
             Enter("SMTP_HOST=127.0.0.1\n");
+            // The attachments cannot be read: the e-mail is not sent without them.
+            TestEnv.Sql("ALTER TABLE eml_anx RENAME TO eml_anx_off");
+            try { new EmailServices().VerificarPendenciasEnvio(); }
+            finally { TestEnv.Sql("ALTER TABLE eml_anx_off RENAME TO eml_anx"); }
+            Assert.Equal("1P|", Statuses());
             smtp.Refuse = true;
             new EmailServices().VerificarPendenciasEnvio();
             Assert.Equal("1E|11N", Statuses());

@@ -62,7 +62,8 @@ namespace MonitorEmailEml.Services
         /// Deletes each message in a fixed order: attachment links, then images, then send log,
         /// then the message itself. The image codes are read before eml_anx is deleted because they
         /// are only reachable through it. Each step has its own try, so a failed step is logged and
-        /// the next step still runs.
+        /// the next step still runs; only a failed read of the image codes leaves the message for a
+        /// later pass.
         /// </summary>
         public void ApagarTabelas(List<EmailEnviadoSucesso> lista)
         {
@@ -77,6 +78,8 @@ namespace MonitorEmailEml.Services
                 catch (Exception ex)
                 {
                     Constantes.LogArquivoLocal("Erro ao obter a query de delete IMG: " + item.e_env_eml_cod, ex.Message + " " + ex.StackTrace, "");
+                    // Without the image codes the links stay, so the images are purged in a later pass.
+                    continue;
                 }
                 try
                 {
@@ -121,7 +124,7 @@ namespace MonitorEmailEml.Services
         /// <summary>
         /// Returns the image codes linked to a message as a comma list, for example "12, 15", along
         /// with a found flag. The flag is true whenever the query ran, even if it returned no rows.
-        /// The caller therefore also checks the list length.
+        /// The caller therefore also checks the list length. A failed query throws.
         /// </summary>
         public (string, bool) QueryDeleteImg(string eml_cod)
         {
@@ -156,6 +159,7 @@ namespace MonitorEmailEml.Services
                     catch (DbException ex)
                     {
                         Constantes.LogArquivoLocal("Erro ao montar lista de imagens: ", ex.Message + " " + ex.StackTrace, "");
+                        throw;
                     }
                 }
                 _db.Dispose();
@@ -395,6 +399,9 @@ namespace MonitorEmailEml.Services
                     catch (DbException ex)
                     {
                         Constantes.LogArquivoLocal("Erro recuperar lista emails pendentes: ", ex.Message + " " + ex.StackTrace, "");
+                        // A message whose attachments were not all read is not sent: the whole
+                        // list waits for the next pass.
+                        lista.Clear();
                     }
                 }
                 var img_cax = new Ini().f_busca_dupla_ini("SMART", "BD_IMG_CAX", "", paramConex);
@@ -540,7 +547,7 @@ namespace MonitorEmailEml.Services
         /// <summary>
         /// Writes each attachment into a new GUID-named folder beside the executable and returns
         /// the full paths joined by SeparadorPb. For no images, it returns an empty string and
-        /// creates no folder.
+        /// creates no folder. An attachment without bytes is left out.
         /// </summary>
         public string SalvarBase64EmDisco(List<EmailImgRecuperada> imgs)
         {
@@ -550,6 +557,9 @@ namespace MonitorEmailEml.Services
             string idUnico = Guid.NewGuid().ToString();
             foreach (var imagem in imgs)
             {
+                // A link whose image row is missing or empty has nothing to attach.
+                if (imagem.binario == null)
+                    continue;
                 var bytes = imagem.binario;
                 string dirTemp = string.Format("{0}{1}{2}{3}", exePath, Path.DirectorySeparatorChar, idUnico, Path.DirectorySeparatorChar);
                 // GetFileName strips any directory part from the stored name. The StartsWith check

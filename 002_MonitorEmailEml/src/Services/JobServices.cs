@@ -3,9 +3,10 @@ using System.Threading.Tasks;
 namespace MonitorEmailEml.Services
 {
     /// <summary>
-    /// Quartz job. The static flag skips a run while the previous one is still busy, so short
-    /// intervals don't overlap sends.
+    /// Quartz job. The static flag skips a run while the previous one is still busy, and Quartz
+    /// starts no second run of this job while one runs, so short intervals don't overlap sends.
     /// </summary>
+    [DisallowConcurrentExecution]
     public class JobServices : IJob
     {
         public async Task Execute(IJobExecutionContext context)
