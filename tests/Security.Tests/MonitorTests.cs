@@ -182,6 +182,11 @@ namespace Security.Tests
             string password = new Criptografia_PB.vl_cst_encryptor().of_set("security", "MWA");
             Enter("SMTP_HOST=127.0.0.1\nBD_IMG_CAX=7\n", "[CAX7]\nDbms=ODBC\nDsn=SECURITY_CAX\nUserId=security\nLogPass=" + password + "\n");
             Queue(1, "one@test.local", "", 11, "main copy");
+            // The image cannot be read from the CAX database: the e-mail waits, not sent with the main copy.
+            TestEnv.Sql("ALTER TABLE img RENAME TO img_off", "SECURITY_CAX");
+            try { new EmailServices().VerificarPendenciasEnvio(); }
+            finally { TestEnv.Sql("ALTER TABLE img_off RENAME TO img", "SECURITY_CAX"); }
+            Assert.Equal("1P|", Statuses());
             TestEnv.Sql("INSERT INTO img VALUES (11, 'file11', 'txt', 'cax copy')", "SECURITY_CAX");
             new EmailServices().VerificarPendenciasEnvio();
             Assert.Contains(B64("cax copy"), smtp.Messages.Single());
@@ -223,7 +228,8 @@ namespace Security.Tests
 
             var service = new Service();
             service.Iniciar();
-            for (int i = 0; i < 100 && smtp.Messages.Count < 2; i++)
+            // The run has ended once the send is logged, a moment after the SMTP server has the message.
+            for (int i = 0; i < 100 && Statuses() != "1E,2E|11S,22S"; i++)
                 Thread.Sleep(100);
             service.Stop();
             Assert.Equal("1E,2E|11S,22S", Statuses());

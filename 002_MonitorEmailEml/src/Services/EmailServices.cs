@@ -436,6 +436,8 @@ namespace MonitorEmailEml.Services
                                 catch (DbException ex)
                                 {
                                     Constantes.LogArquivoLocal("Erro ao conectar CAX id: " + img_cax, ex.Message + " " + ex.StackTrace, "");
+                                    // As for the main database: nothing is sent without its attachments.
+                                    throw;
                                 }
 
                             }
