@@ -226,8 +226,9 @@ namespace Security.Tests
                     TestEnv.Sql("update smm set smm_ind_click = null; insert into smm values (9801, 7, 2, null)");
                     Assert.True(rest.PostXml(9801, 7, 1, 2, 9801, http.Url, "<video1/>"));
                     Assert.True(rest.PostXml(9801, 7, 2, 2, 9801, http.Url, "<video2/>"));
-                    for (int i = 0; i < 100 && !"S,S".Equals(TestEnv.Sql("select string_agg(smm_ind_click, ',' order by smm_num) from smm where smm_osm_serie = 9801")); i++) Thread.Sleep(100);
-                    Assert.Equal("S,S", TestEnv.Sql("select string_agg(smm_ind_click, ',' order by smm_num) from smm where smm_osm_serie = 9801"));
+                    Func<object> marks = () => TestEnv.Sql("select string_agg(smm_ind_click, ',' order by smm_num) from smm where smm_osm_serie = 9801");
+                    for (int i = 0; i < 100 && !"S,S".Equals(marks()); i++) Thread.Sleep(100);
+                    Assert.Equal("S,S", marks());
                 }
             }
             finally
